@@ -1,0 +1,64 @@
+using InputKit.Shared.Validations;
+using SwarmS3MAUI.HostBill.Models;
+using SwarmS3MAUI.ViewModels;
+using UraniumUI.Material.Controls;
+using InputKit;
+using UraniumUI.Dialogs;
+using SwarmS3MAUI.User.Handlers;
+
+namespace SwarmS3MAUI.Pages;
+
+public partial class LoginPage : ContentPage
+{
+    public LoginPage(IDialogService dialogService, UserHandler userHandler )
+    {
+        InitializeComponent();
+        DialogService = dialogService;
+        UserHandler = userHandler;
+        // The picker binds to its own language view model, separate from the page.
+        DropDown.BindingContext = new LanguageViewModel();
+        Version.Text = "Version 1.0 Melvirex Sweden AB www.melvirex.com";
+    }
+    IDialogService DialogService { get; }
+    UserHandler UserHandler { get; }
+    async void OnLoginClicked(object sender, EventArgs e)
+    {
+        // Disabling the button stops a second login from starting while this one is still awaited.
+        // It is re-enabled only after a failed login, because a successful one leaves the page.
+        this.Login.IsEnabled = false;
+        if (!string.IsNullOrWhiteSpace(Email.Text) && !string.IsNullOrWhiteSpace(Password.Text))
+        {
+            var emailStr = this.Email.Text;
+            var passwordStr = this.Password.Text;
+            var client = await UserHandler.LoginAsync(emailStr, passwordStr);
+
+            if (client.Success)
+            {
+                var config = await UserHandler.GetConfigAsync();
+                // Mounting is skipped when the bucket already reports "Running", so it is not
+                // mounted twice.
+                if (config.Status != "Running")
+                {
+                    await UserHandler.MountBucketForUserAsync();
+                }
+                await Shell.Current.GoToAsync(nameof(MainPage));
+            }
+            else
+            {
+                // Only the first error is shown. The empty cancel text leaves a single OK button.
+                await DialogService.ConfirmAsync("Login", client.Error.FirstOrDefault(), "OK", string.Empty);
+                this.Login.IsEnabled = true;
+
+
+            }
+
+        }
+
+
+    }
+    private async void OnRegisterClicked(object? sender, EventArgs e)
+    {
+        await Shell.Current.GoToAsync(nameof(RegisterPage));
+    }
+
+}

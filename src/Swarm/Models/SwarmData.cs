@@ -1,0 +1,19 @@
+namespace SwarmS3MAUI.Swarm.Models;
+
+/// <summary>
+/// Storage admin settings. Pattern matches any character outside lowercase letters, digits and
+/// hyphen. DomainName takes one format argument, the tenant name.
+/// </summary>
+public static class SwarmData
+{
+    public const string UserName = "admin";
+    public const string Password = "YOUR_PASSWORD";
+    public const string Url = "https://s3.pelvilio.example/_admin/manage";
+    public const string DomainUrl = "https://s3.pelvilio.example";
+    public const string Pattern = "[^a-z0-9\\-]";
+    public const string Tenants = "tenants";
+    public const string Domains = "domains";
+    public const string Buckets = "buckets";
+    public const string Tokens = "tokens";
+    public const string DomainName = "{0}.pelvilio.example";
+}
