@@ -1,3 +1,4 @@
+using SwarmS3MAUI.Common.Models;
 using InputKit.Shared.Validations;
 using SwarmS3MAUI.HostBill.Models;
 using SwarmS3MAUI.ViewModels;
@@ -17,7 +18,7 @@ public partial class LoginPage : ContentPage
         UserHandler = userHandler;
         // The picker binds to its own language view model, separate from the page.
         DropDown.BindingContext = new LanguageViewModel();
-        Version.Text = "Version 1.0 Melvirex Sweden AB www.melvirex.com";
+        Version.Text = CommonConstant.Version;
     }
     IDialogService DialogService { get; }
     UserHandler UserHandler { get; }

@@ -1,3 +1,4 @@
+using SwarmS3MAUI.Common.Models;
 using CommunityToolkit.Mvvm.Input;
 using H.NotifyIcon;
 using SwarmS3MAUI.HostBill.Handlers;
@@ -36,7 +37,7 @@ public partial class MainPage : ContentPage
         // SelectedLanguageIndex bindings.
         DropDown.BindingContext = new LanguageViewModel();
         
-        Version.Text = "Version 1.0 Example Storage Co www.storage.example";
+        Version.Text = CommonConstant.Version;
     }
     
     private IDialogService DialogService { get; }

@@ -1,3 +1,4 @@
+using SwarmS3MAUI.Common.Models;
 using SwarmS3MAUI.Resources.Strings;
 using SwarmS3MAUI.User.Handlers;
 using SwarmS3MAUI.ViewModels;
@@ -25,7 +26,7 @@ public partial class OrderPage : ContentPage
         // ProductViewModel.
         DropDown.BindingContext = new LanguageViewModel();
 
-        Version.Text = "Version 1.0 Sample Vendor AB www.vendor.example";
+        Version.Text = CommonConstant.Version;
     }
 
     private async void OnBackToHomeClicked(object? sender,

@@ -1,3 +1,4 @@
+using SwarmS3MAUI.Common.Models;
 using InputKit.Shared.Validations;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -6,7 +7,6 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using SwarmS3MAUI.User.Models;
-using SwarmS3MAUI.User.Services;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http.Json;
 using SwarmS3MAUI.User.Handlers;
@@ -16,7 +16,6 @@ using System.Net.Http;
 using SwarmS3MAUI.Resources.Strings;
 using SwarmS3MAUI.ViewModels;
 using System.Security.Permissions;
-using SwarmS3MAUI.Extensions;
 using SwarmS3MAUI.Common.Services;
 
 namespace SwarmS3MAUI.Pages;
@@ -35,7 +34,7 @@ public partial class RegisterPage : ContentPage
 
         DropDown.BindingContext = new LanguageViewModel();
 
-        Version.Text = "Version 1.0 Melvirex Sweden AB www.melvirex.com";
+        Version.Text = CommonConstant.Version;
 
         var countryVM = new CountryViewModel();
 

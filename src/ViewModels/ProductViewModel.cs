@@ -6,6 +6,7 @@ using Quartz;
 using SwarmS3MAUI.User.Handlers;
 using SwarmS3MAUI.HostBill.Handlers;
 using SwarmS3MAUI.User.Models;
+using SwarmS3MAUI.Pages;
 
 
 namespace SwarmS3MAUI.ViewModels

@@ -1,11 +1,12 @@
 namespace SwarmS3MAUI.Common.Services;
 
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
 /// <summary>
 /// Reads a double sent either as a JSON number or as a numeric string, so 12.5 and "12.5" both give
-/// 12.5. Always writes it back as a number.
+/// 12.5, whatever the current culture. Always writes it back as a number.
 /// </summary>
 public class StringToDoubleConverter : JsonConverter<double>
 {
@@ -14,7 +15,7 @@ public class StringToDoubleConverter : JsonConverter<double>
         switch (reader.TokenType)
         {
             case JsonTokenType.String:
-                if (double.TryParse(reader.GetString(), out double result))
+                if (double.TryParse(reader.GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
                 {
                     return result;
                 }
@@ -33,6 +34,41 @@ public class StringToDoubleConverter : JsonConverter<double>
     }
 
     public override void Write(Utf8JsonWriter writer, double value, JsonSerializerOptions options)
+    {
+        writer.WriteNumberValue(value);
+    }
+}
+
+/// <summary>
+/// Reads an int sent either as a JSON number or as a numeric string, so 12 and "12" both give 12.
+/// Always writes it back as a number.
+/// </summary>
+public class StringToIntConverter : JsonConverter<int>
+{
+    public override int Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+    {
+        switch (reader.TokenType)
+        {
+            case JsonTokenType.String:
+                if (int.TryParse(reader.GetString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int result))
+                {
+                    return result;
+                }
+                else
+                {
+                    throw new JsonException("The JSON string is not a valid int.");
+                }
+
+            case JsonTokenType.Number:
+                return reader.GetInt32();
+
+            default:
+                // Null, boolean and other token kinds are rejected.
+                throw new JsonException("Expected a number or string token.");
+        }
+    }
+
+    public override void Write(Utf8JsonWriter writer, int value, JsonSerializerOptions options)
     {
         writer.WriteNumberValue(value);
     }

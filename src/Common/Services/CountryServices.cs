@@ -6,7 +6,10 @@ using SwarmS3MAUI.Common.Models;
 
 public static class CountryServices
 {
-    private const string BaseUrl = "https://countriesnow.space/api/v0.1";
+    /// <summary>
+    /// The countries API's address: the COUNTRIES_URL environment variable, else the public API.
+    /// </summary>
+    private static readonly string BaseUrl = Environment.GetEnvironmentVariable("COUNTRIES_URL") ?? "https://countriesnow.space/api/v0.1";
 
     /// <summary>
     /// Any failure, including cancellation, returns an empty list instead of throwing. Callers

@@ -52,7 +52,7 @@ public static class ProcessingMethods
 	{
 		var appDir = Path.GetDirectoryName(AppContext.BaseDirectory);
 
-		var serviceName = $"s3_mount_{cfg.Bucket}_{cfg.Local}";
+		var serviceName = $"s3_mount_{cfg.Bucket}_{cfg.Local.Replace(":", "")}";
 
 		// An already registered service counts as success, so repeated installs do not rerun the
 		// helper.
@@ -61,8 +61,7 @@ public static class ProcessingMethods
 			return true;
 		}
 
-		// Colons are stripped only from the executable name here.
-		return RunCommand(Path.Join(appDir, "bk_dep", $"{serviceName.Replace(":", "")}.exe"), "install") == 0;
+		return RunCommand(Path.Join(appDir, "bk_dep", $"{serviceName}.exe"), "install") == 0;
 	}
 
 	public static bool MountDrive(BucketInfo cfg)

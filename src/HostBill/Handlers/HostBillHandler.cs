@@ -21,11 +21,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "addClient";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.AddClient;
                 query["email"] = user.Email;
                 query["firstname"] = user.FirstName;
                 query["lastname"] = user.LastName;
@@ -70,11 +70,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "verifyClientLogin";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.VerifyClientLogin;
                 query["email"] = email;
                 query["password"] = password;
                 builder.Query = query.ToString();
@@ -114,11 +114,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "getClientDetails";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.GetClientDetails;
                 query["id"] = clientId.ToString();
                 builder.Query = query.ToString();
                 var url = builder.ToString();
@@ -155,11 +155,11 @@ public static class HostBillHandler
             using (var httpClient = new HttpClient(httpClientHandler))
             {
                 // get order pages and find the category by its slug
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "getOrderPages";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.GetOrderPages;
                 builder.Query = query.ToString();
                 var url = builder.ToString();
                 try
@@ -174,10 +174,10 @@ public static class HostBillHandler
                         result.Success = false;
                         result.Error = new List<string> { AppResource.SupportContact };
                     }
-                    var category = result.Categories.First(x => x.Slug == "pelvilio");
+                    var category = result.Categories.First(x => x.Slug == HostBillData.Slug);
 
                     // get products for the category
-                    query["call"] = "getProducts";
+                    query["call"] = HostBillData.GetProducts;
                     query["id"] = category.Id.ToString();
                     builder.Query = query.ToString();
                     url = builder.ToString();
@@ -213,11 +213,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "getOrders";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.GetOrders;
                 query["filter[client_id]"] = clientId.ToString();
                 builder.Query = query.ToString();
                 var url = builder.ToString();
@@ -254,11 +254,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "deleteOrder";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.DeleteOrder;
                 query["id"] = orderId.ToString();
                 builder.Query = query.ToString();
                 var url = builder.ToString();
@@ -281,11 +281,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "addOrder";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.AddOrder;
                 query["client_id"] = clientId.ToString();
                 query["product"] = productId.ToString();
                 query["cycle"] = "m";
@@ -326,11 +326,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "getOrderDetails";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.GetOrderDetails;
                 query["id"] = orderId.ToString();
                 builder.Query = query.ToString();
                 var url = builder.ToString();
@@ -366,11 +366,11 @@ public static class HostBillHandler
         {
             using (var httpClient = new HttpClient(httpClientHandler))
             {
-                var builder = new UriBuilder("https://billing.example/s3api.php");
+                var builder = new UriBuilder(HostBillData.Url);
                 var query = HttpUtility.ParseQueryString(builder.Query);
-                query["api_id"] = "YOUR_API_ID";
-                query["api_key"] = "YOUR_API_KEY";
-                query["call"] = "getAccounts";
+                query["api_id"] = HostBillData.ApiId;
+                query["api_key"] = HostBillData.ApiKey;
+                query["call"] = HostBillData.GetAccounts;
                 query["filter[client_id]"] = userId.ToString();
                 query["filter[status]"] = "Suspended";
                 builder.Query = query.ToString();

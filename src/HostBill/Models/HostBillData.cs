@@ -8,7 +8,10 @@ public static class HostBillData
 {
     public const string ApiId = "YOUR_API_ID";
     public const string ApiKey = "YOUR_API_KEY";
-    public const string Url = "https://apihb.pelvilio.example/s3api.php";
+    /// <summary>
+    /// The billing API's address: the HOSTBILL_URL environment variable, else the live endpoint.
+    /// </summary>
+    public static readonly string Url = Environment.GetEnvironmentVariable("HOSTBILL_URL") ?? "https://apihb.pelvilio.example/s3api.php";
     public const string VerifyClientLogin = "verifyClientLogin";
     public const string AddClient = "addClient";
     public const string GetClientDetails = "getClientDetails";

@@ -8,11 +8,11 @@ public static class SwarmHandler {
     /// Every call sends Basic auth built from the auth constant as "user:password", UTF-8 and then
     /// Base64.
     /// </summary>
-    private const string adminUrl = "https://s3.objectstore.example/_admin/manage";
-    private const string tenants = "tenants";
-    private const string domains = "domains";
-    private const string buckets = "buckets";
-    private const string auth = "admin:YOUR_ADMIN_PASSWORD";
+    private static readonly string adminUrl = SwarmData.Url;
+    private const string tenants = SwarmData.Tenants;
+    private const string domains = SwarmData.Domains;
+    private const string buckets = SwarmData.Buckets;
+    private const string auth = $"{SwarmData.UserName}:{SwarmData.Password}";
 
     public static async Task<bool> CreateTenantAsync(string tenantName,
         CancellationToken cancellationToken = default) {
@@ -121,7 +121,7 @@ public static class SwarmHandler {
     public static async Task<SwarmToken> CreateTokenForTenantAsync(string tenantName,
         CancellationToken cancellationToken = default) {
         using var httpClient = new HttpClient();
-        var path = "https://s3.objectstore.example/.TOKEN/";
+        var path = $"{SwarmData.DomainUrl}/.TOKEN/";
         var request = new HttpRequestMessage(HttpMethod.Post, path);
         var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
         request.Headers.Authorization =
@@ -136,7 +136,7 @@ public static class SwarmHandler {
             // reply with no space throws, and the caller gets an empty SwarmToken.
             var secretKey = data.Split(" ")[1];
             // Make request and add header information into header.
-            path = $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/tokens";
+            path = $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/{SwarmData.Tokens}";
             // A new request is required because an HttpRequestMessage cannot be sent twice. Auth
             // is set again for the same reason.
             request = new HttpRequestMessage(HttpMethod.Post, path);

@@ -8,8 +8,11 @@ public static class SwarmData
 {
     public const string UserName = "admin";
     public const string Password = "YOUR_PASSWORD";
-    public const string Url = "https://s3.pelvilio.example/_admin/manage";
-    public const string DomainUrl = "https://s3.pelvilio.example";
+    /// <summary>
+    /// The object store's address: the SWARM_URL environment variable, else the live endpoint.
+    /// </summary>
+    public static readonly string DomainUrl = Environment.GetEnvironmentVariable("SWARM_URL") ?? "https://s3.pelvilio.example";
+    public static readonly string Url = DomainUrl + "/_admin/manage";
     public const string Pattern = "[^a-z0-9\\-]";
     public const string Tenants = "tenants";
     public const string Domains = "domains";

@@ -1,4 +1,5 @@
 using SwarmS3MAUI.Common.Services;
+using SwarmS3MAUI.Swarm.Models;
 using System.Net.Mail;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
@@ -19,7 +20,7 @@ namespace SwarmS3MAUI.User.Models
 		{ 
 			get
 			{ 
-				return Regex.Replace(Email, "[^a-z0-9\\-]", string.Empty);
+				return Regex.Replace(Email, SwarmData.Pattern, string.Empty);
 			} 
 		}
 
@@ -29,7 +30,7 @@ namespace SwarmS3MAUI.User.Models
             get
             {
                 // Depends on TenantName, so it changes whenever Email changes.
-                return $"{TenantName}.storage-tenants.example";
+                return string.Format(SwarmData.DomainName, TenantName);
             }
         }
 
