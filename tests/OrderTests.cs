@@ -2,6 +2,7 @@ using Quartz;
 using Quartz.Impl;
 using SwarmS3MAUI.Pages;
 using SwarmS3MAUI.User.Handlers;
+using SwarmS3MAUI.ViewModels;
 using User = SwarmS3MAUI.User.Models.User;
 
 namespace Tests;
@@ -29,7 +30,7 @@ public class OrderTests : AppTest
         Billing.MarkPaid(bought);
         var host = StartHost();
         host.Run("click Upgrade");
-        host.RunUntil(() => ((Layout)host.Find("Order").Parent!).Parent is not null);
+        host.RunUntil(() => ((ProductViewModel)host.Page.BindingContext).Items.Count > 0);
         var output = host.Run("show") + host.Run("click Order");
         Assert.IsType<MainPage>(host.Page);
         return (user, bought, Billing.Orders.Last(order => order.ClientId == user.Id).Id, output);
