@@ -10,13 +10,13 @@ public class TaskbarIcon : View
     public static readonly BindableProperty LeftClickCommandProperty =
         BindableProperty.Create(nameof(LeftClickCommand), typeof(ICommand), typeof(TaskbarIcon));
 
-    public ICommand LeftClickCommand
+    public ICommand? LeftClickCommand
     {
-        get => (ICommand)GetValue(LeftClickCommandProperty);
+        get => (ICommand?)GetValue(LeftClickCommandProperty);
         set => SetValue(LeftClickCommandProperty, value);
     }
 
-    public ImageSource IconSource { get; set; }
+    public ImageSource? IconSource { get; set; }
 
     public bool NoLeftClickDelay { get; set; }
 

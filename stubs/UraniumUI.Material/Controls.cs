@@ -32,7 +32,7 @@ public class TextField : Entry, IValidatable
 
     public bool AllowClear { get; set; }
 
-    public ImageSource Icon { get; set; }
+    public ImageSource? Icon { get; set; }
 
     public IList<IValidation> Validations { get; } = new List<IValidation>();
 
@@ -64,9 +64,9 @@ public class DataGridColumn : BindableObject
         set => SetValue(TitleProperty, value);
     }
 
-    public BindingBase ValueBinding { get; set; }
+    public BindingBase? ValueBinding { get; set; }
 
-    public DataTemplate CellItemTemplate { get; set; }
+    public DataTemplate? CellItemTemplate { get; set; }
 }
 
 public class DataGrid : VerticalStackLayout
@@ -81,15 +81,15 @@ public class DataGrid : VerticalStackLayout
                 grid.Render();
             });
 
-    public IEnumerable ItemsSource
+    public IEnumerable? ItemsSource
     {
-        get => (IEnumerable)GetValue(ItemsSourceProperty);
+        get => (IEnumerable?)GetValue(ItemsSourceProperty);
         set => SetValue(ItemsSourceProperty, value);
     }
 
     public IList<DataGridColumn> Columns { get; } = new List<DataGridColumn>();
 
-    private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => Render();
+    private void OnItemsChanged(object? sender, NotifyCollectionChangedEventArgs e) => Render();
 
     private void Render()
     {
