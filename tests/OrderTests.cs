@@ -13,6 +13,7 @@ public class OrderTests : AppTest
     private static readonly JobKey BillingJob = new("CheckBillingCycleJob", "OrderGroup");
     private static readonly Runs JobRuns = new();
     private readonly IScheduler _scheduler = Wait(() => new StdSchedulerFactory().GetScheduler());
+    private readonly DateTimeOffset _start = DateTimeOffset.UtcNow;
 
     public OrderTests()
     {
@@ -33,16 +34,17 @@ public class OrderTests : AppTest
         host.RunUntil(() => ((ProductViewModel)host.Page.BindingContext).Items.Count > 0);
         var output = host.Run("show") + host.Run("click Order");
         Assert.IsType<MainPage>(host.Page);
+        Assert.True(SpinWait.SpinUntil(() => JobRuns.Ran(StatusJob, _start), 20000));
         return (user, bought, Billing.Orders.Last(order => order.ClientId == user.Id).Id, output);
     }
 
-    /// <summary>Runs the job now, as its minute would, and waits for it to end.</summary>
+    /// <summary>Once the job's first run in this test is over, runs it again now, as its minute would, and waits for it.</summary>
     private void RunNow(JobKey job)
     {
-        Assert.True(SpinWait.SpinUntil(() => JobRuns.Count(job) > 0, 20000));
-        var runs = JobRuns.Count(job);
+        Assert.True(SpinWait.SpinUntil(() => JobRuns.Ran(job, _start), 20000));
+        var now = DateTimeOffset.UtcNow;
         Wait(async () => { await _scheduler.TriggerJob(job); return 0; });
-        Assert.True(SpinWait.SpinUntil(() => JobRuns.Count(job) > runs, 20000));
+        Assert.True(SpinWait.SpinUntil(() => JobRuns.Ran(job, now), 20000));
     }
 
     [Fact]
@@ -94,16 +96,16 @@ public class OrderTests : AppTest
         Assert.False(Wait(() => _scheduler.CheckExists(BillingJob)));
     }
 
-    /// <summary>Counts each job's finished runs.</summary>
+    /// <summary>Keeps each finished run's job and fire time.</summary>
     private sealed class Runs : IJobListener
     {
-        private readonly Dictionary<JobKey, int> _runs = new();
+        private readonly List<(JobKey Job, DateTimeOffset Fired)> _runs = [];
 
         public string Name => "runs";
 
-        public int Count(JobKey job)
+        public bool Ran(JobKey job, DateTimeOffset since)
         {
-            lock (_runs) return _runs.GetValueOrDefault(job);
+            lock (_runs) return _runs.Any(run => run.Job.Equals(job) && run.Fired >= since);
         }
 
         public Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default) => Task.CompletedTask;
@@ -112,7 +114,7 @@ public class OrderTests : AppTest
 
         public Task JobWasExecuted(IJobExecutionContext context, JobExecutionException? jobException, CancellationToken cancellationToken = default)
         {
-            lock (_runs) _runs[context.JobDetail.Key] = Count(context.JobDetail.Key) + 1;
+            lock (_runs) _runs.Add((context.JobDetail.Key, context.FireTimeUtc));
             return Task.CompletedTask;
         }
     }
