@@ -32,7 +32,13 @@ public abstract class AppTest
         foreach (var dir in new[] { Path.Join(AppDir, "bk_dep"), Drive, ServiceManager })
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         File.Delete(Path.Join(AppDir, "data.json"));
-        Wait(async () => { await (await new StdSchedulerFactory().GetScheduler()).Clear(); return 0; });
+        Wait(async () =>
+        {
+            var scheduler = await new StdSchedulerFactory().GetScheduler();
+            await scheduler.Clear();
+            while ((await scheduler.GetCurrentlyExecutingJobs()).Count > 0) await Task.Delay(10);
+            return 0;
+        });
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
     }

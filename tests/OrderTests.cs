@@ -13,12 +13,13 @@ public class OrderTests : AppTest
     private static readonly JobKey BillingJob = new("CheckBillingCycleJob", "OrderGroup");
     private static readonly Runs JobRuns = new();
     private readonly IScheduler _scheduler = Wait(() => new StdSchedulerFactory().GetScheduler());
-    private readonly DateTimeOffset _start = DateTimeOffset.UtcNow;
+    private readonly DateTimeOffset _start;
 
     public OrderTests()
     {
         if (!_scheduler.ListenerManager.GetJobListeners().Contains(JobRuns))
             _scheduler.ListenerManager.AddJobListener(JobRuns);
+        _start = DateTimeOffset.UtcNow;
     }
 
     private static string Quota(User user) => Store.Items[$"{user.TenantName}/{user.DomainName}/{user.BucketName}"];
