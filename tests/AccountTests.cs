@@ -28,11 +28,11 @@ public class AccountTests : AppTest
         Assert.Equal("10240MB", Store.Items[$"{stored.TenantName}/{stored.DomainName}/{stored.BucketName}"]);
         var token = System.Text.RegularExpressions.Regex.Match(Read("bk_dep", "setting.ini"), "access_key_id = (\\w+)").Groups[1].Value;
         Assert.NotEmpty(token);
-        foreach (var file in new[] { "setting.ini", "bucket.conf" })
+        foreach (var config in new[] { Read("bk_dep", "setting.ini"), Read("bk_dep", "bucket.conf") })
         {
-            Assert.Contains($"[{stored.BucketName}]", Read("bk_dep", file));
-            Assert.Contains($"endpoint = https://{stored.DomainName}:8090", Read("bk_dep", file));
-            Assert.Contains($"access_key_id = {token}", Read("bk_dep", file));
+            Assert.Contains($"[{stored.BucketName}]", config);
+            Assert.Contains($"endpoint = https://{stored.DomainName}:8090", config);
+            Assert.Contains($"access_key_id = {token}", config);
         }
     }
 

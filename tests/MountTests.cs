@@ -91,7 +91,8 @@ public class MountTests : AppTest
 
         var ini = Path.Join(AppDir, "bk_dep", "setting.ini");
         File.WriteAllText(ini, "[a]\nk1=1\nk2=2\nk3=3\nk4=4\nk5=5\nk6=6\n\n[b]\nk1=1\nk2=2\nk3=3\nk4=4\nk5=5\nk6=6\n[c]\nk1=1\n");
-        Assert.Equal(["a", "b"], MountHandler.ReadIniFile(ini).Select(section => section.Item1));
-        Assert.Equal("6", MountHandler.ReadIniFile(ini)[1].Item2["k6"]);
+        var sections = MountHandler.ReadIniFile(ini);
+        Assert.Equal(["a", "b"], sections.Select(section => section.Item1));
+        Assert.Equal("6", sections[1].Item2["k6"]);
     }
 }
