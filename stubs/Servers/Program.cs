@@ -3,9 +3,12 @@
 //   stays unpaid and no account is suspended unless a test calls MarkPaid or Suspend;
 // - the object store's admin API: tenants, domains, buckets, quotas and tokens in memory;
 // - the countries API: countries and their states from servers.json.
-// Run: dotnet run --project stubs/Servers -- --urls http://127.0.0.1:5080
+// Given a state file (--state PATH), the clients, orders, id sequence and the object store's items
+// are read from it at start and written to it after each request.
+// Run: dotnet run --project stubs/Servers -- --urls http://127.0.0.1:5080 [--state PATH]
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 StandInServers.Build(args).Run();
@@ -16,9 +19,27 @@ public static class StandInServers
     {
         var builder = WebApplication.CreateBuilder(args);
         var data = JsonNode.Parse(File.ReadAllText(Path.Join(AppContext.BaseDirectory, "servers.json")))!;
-        builder.Services.AddSingleton(new Billing(data));
-        builder.Services.AddSingleton<ObjectStore>();
+        var billing = new Billing(data);
+        var store = new ObjectStore();
+        var statePath = builder.Configuration["state"];
+        if (File.Exists(statePath))
+        {
+            var saved = JsonSerializer.Deserialize<SavedState>(File.ReadAllText(statePath))!;
+            billing.Clients.AddRange(saved.Clients);
+            billing.Orders.AddRange(saved.Orders);
+            billing.LastId = saved.LastId;
+            foreach (var (path, quota) in saved.Items) store.Items[path] = quota;
+        }
+        builder.Services.AddSingleton(billing);
+        builder.Services.AddSingleton(store);
         var app = builder.Build();
+        if (statePath is not null)
+            app.Use(async (context, next) =>
+            {
+                await next(context);
+                lock (billing.Orders) lock (store.Items)
+                    File.WriteAllText(statePath, JsonSerializer.Serialize(new SavedState(billing.Clients, billing.Orders, billing.LastId, store.Items)));
+            });
 
         app.MapGet("/s3api.php", (HttpRequest request, Billing billing) => Results.Json(billing.Call(request.Query)));
 
@@ -54,6 +75,8 @@ public static class StandInServers
                 : Results.NotFound(new { error = true, msg = "country not found" }));
         return app;
     }
+
+    private record SavedState(List<Billing.Client> Clients, List<Billing.Order> Orders, int LastId, Dictionary<string, string> Items);
 }
 
 /// <summary>The object store's tenants, domains and buckets, each under its path, with quotas.</summary>
@@ -115,7 +138,7 @@ public class Billing(JsonNode data)
 
     public List<Order> Orders { get; } = [];
 
-    private int _lastId = 100;
+    public int LastId { get; set; } = 100;
 
     /// <summary>For tests only: the order's invoice is paid and its account active.</summary>
     public void MarkPaid(int orderId)
@@ -147,7 +170,7 @@ public class Billing(JsonNode data)
             {
                 case "addClient":
                     if (Clients.Any(c => c.Email == query["email"])) return Fail("Email is already registered");
-                    client = new Client(++_lastId, query["email"]!, query["password"]!, query["firstname"]!, query["lastname"]!);
+                    client = new Client(++LastId, query["email"]!, query["password"]!, query["firstname"]!, query["lastname"]!);
                     Clients.Add(client);
                     return new { success = true, client_id = client.Id.ToString() };
                 case "verifyClientLogin":
@@ -169,7 +192,7 @@ public class Billing(JsonNode data)
                     };
                 case "addOrder":
                     if (client is null || !products.Any(p => p!["id"]!.GetValue<string>() == query["product"])) return Fail("Invalid order");
-                    order = new Order { Id = ++_lastId, ClientId = client.Id, ProductId = query["product"]! };
+                    order = new Order { Id = ++LastId, ClientId = client.Id, ProductId = query["product"]! };
                     Orders.Add(order);
                     return new { success = true, order_id = order.Id.ToString(), invoice_id = (order.Id + 1000).ToString() };
                 case "getOrderDetails":
