@@ -1,4 +1,5 @@
 using SwarmS3MAUI.Common.Models;
+using SwarmS3MAUI.Common.Services;
 using SwarmS3MAUI.Pages;
 using SwarmS3MAUI.Swarm.Handlers;
 using SwarmS3MAUI.User.Handlers;
@@ -51,6 +52,48 @@ public class MountTests : AppTest
     }
 
     [Fact]
+    public void SyncGoesOnForOtherDrivesReportsAFailingToolAndStopsARunningSyncOnUnmount()
+    {
+        MountHandler.CreateFolderAndFiles();
+        void SyncTool(string script) => File.WriteAllText(Path.Join(AppDir, "bk_dep", "bucket.exe"), "#!/bin/sh\n" + script + "\n");
+        var status = new SyncStatusViewModel();
+        var handler = new BucketHandler(status);
+        foreach (var drive in new[] { "Z:", "Y:" }) Directory.CreateDirectory(drive + "\\");
+        handler.StartWatchSystemFile("Z:", "rules", "Running");
+        handler.StartWatchSystemFile("Y:", "other", "Running");
+        handler.StopMount(new BucketInfo { Bucket = "other", Local = "Y:" });
+        Directory.Delete("Y:\\");
+
+        SyncTool("head -c 1000000 /dev/zero >&2");
+        File.WriteAllText(Path.Join(Drive, "a.txt"), "a");
+        Assert.True(SpinWait.SpinUntil(() => status.SyncStatus.StartsWith("Synchronization from drive 'Z:\\'"), 20000));
+
+        SyncTool("exit 3");
+        File.WriteAllText(Path.Join(Drive, "b.txt"), "b");
+        Assert.True(SpinWait.SpinUntil(() => status.SyncStatus == "Error: the sync tool exited with code 3", 20000));
+
+        var finished = Path.Join(AppDir, "finished");
+        File.Delete(finished);
+        SyncTool($"sleep 1; touch '{finished}'");
+        File.WriteAllText(Path.Join(Drive, "c.txt"), "c");
+        Assert.True(SpinWait.SpinUntil(() => status.SyncStatus.StartsWith("Syncing"), 20000));
+        handler.StopMount(new BucketInfo { Bucket = "rules", Local = "Z:" });
+        Thread.Sleep(2000);
+        Assert.Equal("Not started.", status.SyncStatus);
+        Assert.False(File.Exists(finished));
+    }
+
+    [Fact]
+    public void AMountHelperThatWritesMuchOutputStillFinishes()
+    {
+        MountHandler.CreateFolderAndFiles();
+        File.WriteAllText(Path.Join(AppDir, "bk_dep", "s3_mount_rules_Z.exe"), "#!/bin/sh\nhead -c 1000000 /dev/zero\n");
+        File.SetUnixFileMode(Path.Join(AppDir, "bk_dep", "s3_mount_rules_Z.exe"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var mount = Task.Run(() => ProcessingMethods.MountDrive(new BucketInfo { Bucket = "rules", Local = "Z:" }));
+        Assert.True(mount.Wait(20000) && mount.Result);
+    }
+
+    [Fact]
     public void LogoutUnmountsForgetsTheUserAndLandsOnLoginPage()
     {
         var user = Register();
@@ -61,7 +104,7 @@ public class MountTests : AppTest
         Assert.IsType<LoginPage>(host.Page);
         Assert.False(File.Exists(Path.Join(AppDir, "data.json")));
         Assert.Equal("not installed", ServiceState(user));
-        Assert.Contains("status = Stopped", Read("bk_dep", "setting.ini"));
+        Assert.False(Directory.Exists(Path.Join(AppDir, "bk_dep")));
     }
 
     [Fact]

@@ -37,7 +37,7 @@ public partial class LoadingPage {
     /// continues.
     /// </summary>
     private async Task InstallWinSfp() {
-        var process = new Process {
+        using var process = new Process {
             StartInfo = new ProcessStartInfo {
                 FileName = "cmd.exe",
                 Arguments = $"/c wmic product where \"Name like '%WinFsp%'\" get Name, Version",
@@ -66,10 +66,10 @@ public partial class LoadingPage {
                     CreateNoWindow = true
                 };
 
-                process = Process.Start(installInfo);
+                using var installer = Process.Start(installInfo);
                 // Process.Start can return null with shell execute, so only a started installer is
                 // awaited.
-                if (process != null) await process.WaitForExitAsync();
+                if (installer != null) await installer.WaitForExitAsync();
             }
         }
         catch (Exception) {

@@ -25,7 +25,8 @@ public partial class LoginPage : ContentPage
     async void OnLoginClicked(object sender, EventArgs e)
     {
         // Disabling the button stops a second login from starting while this one is still awaited.
-        // It is re-enabled only after a failed login, because a successful one leaves the page.
+        // It is re-enabled after a failed login or a blank field, because a successful one leaves
+        // the page.
         this.Login.IsEnabled = false;
         if (!string.IsNullOrWhiteSpace(Email.Text) && !string.IsNullOrWhiteSpace(Password.Text))
         {
@@ -53,6 +54,10 @@ public partial class LoginPage : ContentPage
 
             }
 
+        }
+        else
+        {
+            this.Login.IsEnabled = true;
         }
 
 

@@ -84,8 +84,8 @@ public class TagsConverter : JsonConverter<Dictionary<string, string>>
     {
         if (reader.TokenType == JsonTokenType.StartArray)
         {
-            // Any array is skipped and read as an empty dictionary
-            while (reader.TokenType != JsonTokenType.EndArray && reader.Read()) { }
+            // Any array, with all it holds, is skipped and read as an empty dictionary
+            reader.Skip();
             return new Dictionary<string, string>();
         }
 

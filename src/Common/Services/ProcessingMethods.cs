@@ -19,7 +19,7 @@ public static class ProcessingMethods
 	/// </summary>
 	private static int RunCommand(string fileName, string arguments)
 	{
-		var process = new Process();
+		using var process = new Process();
 
 		process.StartInfo.UseShellExecute = false;
 		process.StartInfo.FileName = fileName;
@@ -32,6 +32,7 @@ public static class ProcessingMethods
 		try
 		{
 			process.Start();
+			process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
 		}
 		catch (Exception)

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -9,15 +10,15 @@ using SwarmS3MAUI.ViewModels;
 namespace SwarmS3MAUI.Swarm.Handlers; 
 
 /// <summary>
-/// Keeps per-bucket mount, watcher and sync state. The dictionaries are plain and unsynchronized,
-/// while watcher callbacks and sync threads touch them from other threads.
+/// Keeps per-bucket mount, watcher and sync state. The sync state is in concurrent dictionaries,
+/// because watcher callbacks and sync threads touch it from other threads.
 /// </summary>
 public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatusViewModel) {
-    private readonly Dictionary<string, BucketStatus> _bucketStatuses = new Dictionary<string, BucketStatus>();
-    private readonly Dictionary<string, bool> _isSyncing = new Dictionary<string, bool>();
+    private readonly ConcurrentDictionary<string, BucketStatus> _bucketStatuses = new ConcurrentDictionary<string, BucketStatus>();
+    private readonly ConcurrentDictionary<string, bool> _isSyncing = new ConcurrentDictionary<string, bool>();
 
-    private readonly Dictionary<string, CancellationTokenSource> _syncCancellationTokens =
-        new Dictionary<string, CancellationTokenSource>();
+    private readonly ConcurrentDictionary<string, CancellationTokenSource> _syncCancellationTokens =
+        new ConcurrentDictionary<string, CancellationTokenSource>();
 
     private readonly Dictionary<string, FileSystemWatcher> _watchers = new Dictionary<string, FileSystemWatcher>();
 
@@ -39,7 +40,7 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
 
     public bool StopMount(BucketInfo cfg) {
         // Watchers are stopped first so that unmounting the drive does not set off fresh syncs.
-        StopAndDisposeWatchers(cfg.Bucket);
+        StopAndDisposeWatchers(cfg.Bucket, cfg.Local);
 
         if (!ProcessingMethods.UnmountDrive(cfg)) return false;
 
@@ -111,9 +112,8 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
         // A bucket runs at most one sync at a time. Events that arrive while a sync is running are
         // dropped, not queued, so changes made during that sync are only picked up by the next
         // event.
-        if (_isSyncing.TryGetValue(bucketName, out var value) && value) return;
+        if (!_isSyncing.TryAdd(bucketName, true) && !_isSyncing.TryUpdate(bucketName, true, false)) return;
 
-        _isSyncing[bucketName] = true;
         SetBucketStatus(bucketName, $"Syncing from drive '{localDrive}\\' to bucket {bucketName}...");
         _syncStatusViewModel.SyncStatus = $"Syncing from drive '{localDrive}\\' to bucket {bucketName}...";
 
@@ -138,19 +138,19 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
 
     private void SyncToS3(string localDrive, string bucketName, CancellationToken token) {
         try {
-            var process = Process.Start(new ProcessStartInfo {
+            using var process = Process.Start(new ProcessStartInfo {
                 FileName = Path.Join(Path.GetDirectoryName(AppContext.BaseDirectory), "bk_dep", "bucket.exe"),
                 ArgumentList = { "sync", localDrive, $"{bucketName}:{bucketName}", "--stats-one-line", "-P" },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
                 CreateNoWindow = true
-            });
+            })!;
 
-            // Reads all of stdout before the cancel loop runs. So the loop starts only once the
-            // sync has closed its output, and cancellation cannot stop a sync that is still
-            // writing.
-            process.StandardOutput.ReadToEnd();
+            // Both outputs are drained in the background, so the sync never blocks on a full pipe
+            // and the loop below can cancel a sync that is still writing.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             while (!process.HasExited) {
                 if (token.IsCancellationRequested) {
@@ -163,6 +163,7 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
             }
 
             process.WaitForExit();
+            if (process.ExitCode != 0) throw new IOException($"the sync tool exited with code {process.ExitCode}");
             SetBucketStatus(bucketName,
                 $"Synchronization from drive '{localDrive}\\' to bucket {bucketName} has been completed at {DateTime.Now}");
             _syncStatusViewModel.SyncStatus =
@@ -171,16 +172,16 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
         }
         catch (Exception ex) {
             SetBucketStatus(bucketName, "Error: " + ex.Message);
+            _syncStatusViewModel.SyncStatus = "Error: " + ex.Message;
             _isSyncing[bucketName] = false;
         }
     }
 
-    private void StopAndDisposeWatchers(string bucketName) {
-        // Disposes the watchers of every mounted drive, not only this bucket's. Other running
-        // mounts stop being watched too.
-        foreach (var t in _watchers.Values) {
-            t.EnableRaisingEvents = false;
-            t.Dispose();
+    private void StopAndDisposeWatchers(string bucketName, string localDrive) {
+        // Only this mount's drive stops being watched; other running mounts keep their watchers.
+        if (_watchers.Remove(localDrive, out var watcher)) {
+            watcher.EnableRaisingEvents = false;
+            watcher.Dispose();
         }
 
         if (_isSyncing.ContainsKey(bucketName) && _isSyncing[bucketName]) {
@@ -191,9 +192,6 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
             _isSyncing[bucketName] = false;
         }
 
-        _watchers.Clear();
-        // Clears the tokens of all buckets. A sync of another bucket that is still running can no
-        // longer be cancelled.
-        _syncCancellationTokens.Clear();
+        _syncCancellationTokens.TryRemove(bucketName, out _);
     }
 }

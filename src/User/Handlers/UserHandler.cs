@@ -174,7 +174,7 @@ public class UserHandler
         try
         {
             File.Delete(UserInfoFile);
-            Directory.Delete(Path.Join(Path.GetDirectoryName(AppContext.BaseDirectory), "bk_dep"));
+            Directory.Delete(Path.Join(Path.GetDirectoryName(AppContext.BaseDirectory), "bk_dep"), true);
         }
         catch (Exception)
         {
@@ -295,7 +295,7 @@ public class UserHandler
         var procStartInfo = new ProcessStartInfo
         {
             FileName = "powershell.exe",
-            Arguments = @"-Command ls function:[d-z]: -n | ?{{ !(test-path $_) }} | random",
+            Arguments = @"-Command ls function:[d-z]: -n | ?{ !(test-path $_) } | random",
             RedirectStandardOutput = true,
             UseShellExecute = false,
             CreateNoWindow = true
