@@ -56,6 +56,8 @@ public class AccountTests : AppTest
         host.Run("click Login");
         Assert.IsType<MainPage>(host.Page);
         Assert.Contains(user.Email, Read("data.json"));
+        Assert.DoesNotContain("secret1", Read("data.json"));
+        lock (Queries) Assert.DoesNotContain(Queries, query => query.Contains("secret1"));
         Assert.Contains("status = Running", Read("bk_dep", "setting.ini"));
         Assert.Equal("Running", ServiceState(user));
         Assert.True(Directory.Exists(Drive));

@@ -46,11 +46,15 @@ public abstract class AppTest
     /// <summary>When set, the object store's token endpoint answers this text instead.</summary>
     protected static string? TokenReply;
 
+    /// <summary>The query of every request the stand-in services got.</summary>
+    protected static readonly List<string> Queries = [];
+
     private static WebApplication StartServers()
     {
         var servers = StandInServers.Build("--urls", "http://127.0.0.1:0");
         servers.Use(async (context, next) =>
         {
+            lock (Queries) Queries.Add(context.Request.QueryString.ToString());
             if (TokenReply is { } reply && context.Request.Path == "/.TOKEN/") await context.Response.WriteAsync(reply);
             else await next();
         });

@@ -1,6 +1,7 @@
 // Stand-ins for the three outside services the app calls, in one small web program on 127.0.0.1:
-// - the billing and sign-in system (a plain stand-in): clients and orders in memory; every order
-//   stays unpaid and no account is suspended unless a test calls MarkPaid or Suspend;
+// - the billing and sign-in system (a plain stand-in), called with a query or a form: clients and
+//   orders in memory; every order stays unpaid and no account is suspended unless a test calls
+//   MarkPaid or Suspend;
 // - the object store's admin API: tenants, domains, buckets, quotas and tokens in memory;
 // - the countries API: countries and their states from servers.json.
 // Given a state file (--state PATH), the clients, orders, id sequence and the object store's items
@@ -42,6 +43,8 @@ public static class StandInServers
             });
 
         app.MapGet("/s3api.php", (HttpRequest request, Billing billing) => Results.Json(billing.Call(request.Query)));
+        app.MapPost("/s3api.php", async (HttpRequest request, Billing billing) =>
+            Results.Json(billing.Call(new QueryCollection((await request.ReadFormAsync()).ToDictionary()))));
 
         var admin = app.MapGroup("/").AddEndpointFilter(async (context, next) =>
             context.HttpContext.Request.Headers.Authorization == ObjectStore.AdminAuth

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -36,11 +37,12 @@ public static class HostBillHandler
                 query["city"] = user.City;
                 query["postcode"] = user.ZipCode;
                 query["country"] = user.Country;
-                builder.Query = query.ToString();
                 var url = builder.ToString();
                 try
                 {
-                    var response = await httpClient.GetAsync(url, cancellationToken);
+                    // Sent as a form, so the password is never part of the address.
+                    var form = new StringContent(query.ToString()!, Encoding.UTF8, "application/x-www-form-urlencoded");
+                    var response = await httpClient.PostAsync(url, form, cancellationToken);
                     response.EnsureSuccessStatusCode();
                     var stringResult = await response.Content.ReadAsStringAsync(cancellationToken);
                     var result = JsonSerializer.Deserialize<Models.Client>(stringResult);
@@ -77,11 +79,12 @@ public static class HostBillHandler
                 query["call"] = HostBillData.VerifyClientLogin;
                 query["email"] = email;
                 query["password"] = password;
-                builder.Query = query.ToString();
                 var url = builder.ToString();
                 try
                 {
-                    var response = await httpClient.GetAsync(url, cancellationToken);
+                    // Sent as a form, so the password is never part of the address.
+                    var form = new StringContent(query.ToString()!, Encoding.UTF8, "application/x-www-form-urlencoded");
+                    var response = await httpClient.PostAsync(url, form, cancellationToken);
                     response.EnsureSuccessStatusCode();
                     var stringResult = await response.Content.ReadAsStringAsync(cancellationToken);
                     var options = new JsonSerializerOptions();
@@ -233,7 +236,7 @@ public static class HostBillHandler
                         result.Success = false;
                         result.Error = new List<string> { AppResource.SupportContact };
                     }
-                    result.OrderDetails = result.OrderDetails.Where(x => x != null && x.Status == "Active" && x.InvStatus == "Paid" || x.Balance == "Completed").ToList();
+                    result.OrderDetails = result.OrderDetails.Where(x => x != null && (x.Status == "Active" && x.InvStatus == "Paid" || x.Balance == "Completed")).ToList();
                     return result;
                 }
                 catch (Exception ex)

@@ -1,6 +1,8 @@
 using System.Diagnostics;
+using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.DataProtection;
 using SwarmS3MAUI.Common.Models;
 using SwarmS3MAUI.HostBill.Handlers;
 using SwarmS3MAUI.HostBill.Models;
@@ -23,6 +25,10 @@ public class UserHandler
     private static readonly string SettingPath =
         Path.Join(Path.GetDirectoryName(AppContext.BaseDirectory), "bk_dep",
             "setting.ini");
+
+    // The stored password is kept encrypted, with a key kept in the user's own profile.
+    private static readonly IDataProtector PasswordProtector =
+        DataProtectionProvider.Create("SwarmS3MAUI").CreateProtector("password");
 
     #endregion
 
@@ -59,7 +65,7 @@ public class UserHandler
         if (!response.Success)
             return response;
 
-        response.User.Password = password;
+        response.User.Password = PasswordProtector.Protect(password);
         await StoreUserInformation(response.User, cancellationToken);
 
         if (!await ExistBucketAsync(cancellationToken))
@@ -88,7 +94,17 @@ public class UserHandler
     {
         var user = await GetCurrentUserAsync(cancellationToken);
         if (user.Id == 0) return false;
-        var result = await LoginAsync(user.Email, user.Password, cancellationToken);
+        string password;
+        try
+        {
+            password = PasswordProtector.Unprotect(user.Password);
+        }
+        catch (CryptographicException)
+        {
+            // A data file written before passwords were stored encrypted holds it as it is.
+            password = user.Password;
+        }
+        var result = await LoginAsync(user.Email, password, cancellationToken);
         return result.Success;
     }
 
@@ -126,7 +142,7 @@ public class UserHandler
 
         // retrieve user information to save
         result = await HostBillHandler.GetClientDetailsAsync(result.ClientId, cancellationToken);
-        result.User.Password = newUser.Password;
+        result.User.Password = PasswordProtector.Protect(newUser.Password);
         await StoreUserInformation(result.User, cancellationToken);
 
         var productResult = await HostBillHandler.GetFreeProductsAsync(cancellationToken);
