@@ -65,7 +65,7 @@ public class UserHandler
         if (!response.Success)
             return response;
 
-        response.User.Password = PasswordProtector.Protect(password);
+        response.User.Password = password;
         await StoreUserInformation(response.User, cancellationToken);
 
         if (!await ExistBucketAsync(cancellationToken))
@@ -142,7 +142,7 @@ public class UserHandler
 
         // retrieve user information to save
         result = await HostBillHandler.GetClientDetailsAsync(result.ClientId, cancellationToken);
-        result.User.Password = PasswordProtector.Protect(newUser.Password);
+        result.User.Password = newUser.Password;
         await StoreUserInformation(result.User, cancellationToken);
 
         var productResult = await HostBillHandler.GetFreeProductsAsync(cancellationToken);
@@ -295,6 +295,7 @@ public class UserHandler
 
     private static async Task StoreUserInformation(User user, CancellationToken cancellationToken = default)
     {
+        user.Password = PasswordProtector.Protect(user.Password);
         var userJson = JsonSerializer.Serialize(user);
         try
         {
