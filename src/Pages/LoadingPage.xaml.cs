@@ -22,7 +22,7 @@ public partial class LoadingPage {
         base.OnNavigatedTo(args);
         // The driver check has to finish before navigation, so the mount pages never open without
         // WinFsp.
-        await InstallWinSfp();
+        await InstallWinFsp();
 
         if (await UserHandler.IsAuthenticatedAsync())
             await Shell.Current.GoToAsync("MainPage");
@@ -36,7 +36,7 @@ public partial class LoadingPage {
     /// with elevation. Errors, including a refused elevation prompt, are swallowed, and startup
     /// continues.
     /// </summary>
-    private async Task InstallWinSfp() {
+    private async Task InstallWinFsp() {
         using var process = new Process {
             StartInfo = new ProcessStartInfo {
                 FileName = "cmd.exe",

@@ -30,9 +30,7 @@ public partial class LoginPage : ContentPage
         this.Login.IsEnabled = false;
         if (!string.IsNullOrWhiteSpace(Email.Text) && !string.IsNullOrWhiteSpace(Password.Text))
         {
-            var emailStr = this.Email.Text;
-            var passwordStr = this.Password.Text;
-            var client = await UserHandler.LoginAsync(emailStr, passwordStr);
+            var client = await UserHandler.LoginAsync(Email.Text, Password.Text);
 
             if (client.Success)
             {

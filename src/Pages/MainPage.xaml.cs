@@ -150,9 +150,9 @@ public partial class MainPage : ContentPage
                 // known product gives the package. No match leaves the package blank.
                 foreach (var orderDetail in orderDetails)
                 {
-                    var temp = await HostBillHandler.GetOrderDetailAsync(orderDetail.Id);
+                    var detail = await HostBillHandler.GetOrderDetailAsync(orderDetail.Id);
 
-                    currentProduct = products.FirstOrDefault(x => x.Id == temp.OrderDetails.Hostings.FirstOrDefault()?.ProductId);
+                    currentProduct = products.FirstOrDefault(x => x.Id == detail.OrderDetails.Hostings.FirstOrDefault()?.ProductId);
 
                     if (currentProduct is not null)
                     {

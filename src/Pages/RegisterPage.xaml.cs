@@ -36,9 +36,7 @@ public partial class RegisterPage : ContentPage
 
         Version.Text = CommonConstant.Version;
 
-        var countryVM = new CountryViewModel();
-
-        Country.BindingContext = countryVM;
+        Country.BindingContext = new CountryViewModel();
 
     }
 

@@ -54,11 +54,11 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
         if (status == "Running") InitializeFileSystemWatcher(drive, bucket);
     }
 
-    private static void UpdateStatusMount(BucketInfo cfg, string stt) {
+    private static void UpdateStatusMount(BucketInfo cfg, string status) {
         var packageName = $"[{cfg.Bucket}]";
         var filePath = Path.Join(Path.GetDirectoryName(AppContext.BaseDirectory), "bk_dep", "setting.ini");
         var fileContent = File.ReadAllLines(filePath).ToList();
-        var statusContent = $"status = {stt}";
+        var statusContent = $"status = {status}";
         var index = -1;
 
         // Several sections can share a bucket name. Only the first header whose endpoint and local

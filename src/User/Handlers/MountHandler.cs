@@ -197,7 +197,7 @@ public static class MountHandler
         return cfgLines.All(l => lines.Contains(l));
     }
 
-    private static void UpdateXlmContent(BucketInfo cfg, string xmlPath)
+    private static void UpdateXmlContent(BucketInfo cfg, string xmlPath)
     {
         var lines = File.ReadAllLines(xmlPath).ToList();
 
@@ -278,7 +278,7 @@ public static class MountHandler
             return;
         }
 
-        UpdateXlmContent(cfg, targetXml);
+        UpdateXmlContent(cfg, targetXml);
     }
 
     #endregion
