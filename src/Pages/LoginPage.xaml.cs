@@ -1,6 +1,6 @@
 using SwarmS3MAUI.Common.Models;
 using InputKit.Shared.Validations;
-using SwarmS3MAUI.HostBill.Models;
+using SwarmS3MAUI.Resources.Constants;
 using SwarmS3MAUI.ViewModels;
 using UraniumUI.Material.Controls;
 using InputKit;
@@ -37,7 +37,7 @@ public partial class LoginPage : ContentPage
                 var config = await UserHandler.GetConfigAsync();
                 // Mounting is skipped when the bucket already reports "Running", so it is not
                 // mounted twice.
-                if (config.Status != "Running")
+                if (config.Status != BucketInfoConstants.StatusRunning)
                 {
                     await UserHandler.MountBucketForUserAsync();
                 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using SwarmS3MAUI.Common.Models;
 using SwarmS3MAUI.Common.Services;
+using SwarmS3MAUI.Resources.Constants;
 using SwarmS3MAUI.User.Handlers;
 using SwarmS3MAUI.ViewModels;
 
@@ -29,7 +30,7 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
 
         if (!ProcessingMethods.MountDrive(bucketInfo)) return false;
 
-        UpdateStatusMount(bucketInfo, "Running");
+        UpdateStatusMount(bucketInfo, BucketInfoConstants.StatusRunning);
         // Waits for the mounted drive to appear before Explorer opens it and the watcher checks
         // that the path exists. If the drive is not ready yet, no watcher is created.
         Thread.Sleep(3000);
@@ -51,7 +52,7 @@ public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatus
     }
 
     public void StartWatchSystemFile(string drive, string bucket, string status) {
-        if (status == "Running") InitializeFileSystemWatcher(drive, bucket);
+        if (status == BucketInfoConstants.StatusRunning) InitializeFileSystemWatcher(drive, bucket);
     }
 
     private static void UpdateStatusMount(BucketInfo cfg, string status) {
