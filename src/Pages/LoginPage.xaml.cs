@@ -1,9 +1,6 @@
 using SwarmS3MAUI.Common.Models;
-using InputKit.Shared.Validations;
 using SwarmS3MAUI.Resources.Constants;
 using SwarmS3MAUI.ViewModels;
-using UraniumUI.Material.Controls;
-using InputKit;
 using UraniumUI.Dialogs;
 using SwarmS3MAUI.User.Handlers;
 
@@ -27,7 +24,7 @@ public partial class LoginPage : ContentPage
         // Disabling the button stops a second login from starting while this one is still awaited.
         // It is re-enabled after a failed login or a blank field, because a successful one leaves
         // the page.
-        this.Login.IsEnabled = false;
+        Login.IsEnabled = false;
         if (!string.IsNullOrWhiteSpace(Email.Text) && !string.IsNullOrWhiteSpace(Password.Text))
         {
             var client = await UserHandler.LoginAsync(Email.Text, Password.Text);
@@ -47,7 +44,7 @@ public partial class LoginPage : ContentPage
             {
                 // Only the first error is shown. The empty cancel text leaves a single OK button.
                 await DialogService.ConfirmAsync("Login", client.Error.FirstOrDefault(), "OK", string.Empty);
-                this.Login.IsEnabled = true;
+                Login.IsEnabled = true;
 
 
             }
@@ -55,7 +52,7 @@ public partial class LoginPage : ContentPage
         }
         else
         {
-            this.Login.IsEnabled = true;
+            Login.IsEnabled = true;
         }
 
 

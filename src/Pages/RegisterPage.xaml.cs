@@ -1,21 +1,9 @@
 using SwarmS3MAUI.Common.Models;
-using InputKit.Shared.Validations;
-using Microsoft.Maui;
-using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Shapes;
-using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Layouts;
 using SwarmS3MAUI.User.Models;
-using System.Diagnostics.CodeAnalysis;
-using System.Net.Http.Json;
 using SwarmS3MAUI.User.Handlers;
-using System.Resources;
 using UraniumUI.Dialogs;
-using System.Net.Http;
 using SwarmS3MAUI.Resources.Strings;
 using SwarmS3MAUI.ViewModels;
-using System.Security.Permissions;
 using SwarmS3MAUI.Common.Services;
 
 namespace SwarmS3MAUI.Pages;

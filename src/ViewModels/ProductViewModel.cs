@@ -5,7 +5,6 @@ using UraniumUI.Dialogs;
 using Quartz;
 using SwarmS3MAUI.User.Handlers;
 using SwarmS3MAUI.HostBill.Handlers;
-using SwarmS3MAUI.User.Models;
 using SwarmS3MAUI.Pages;
 
 
@@ -118,11 +117,10 @@ namespace SwarmS3MAUI.ViewModels
                 {
                     await scheduler.ResumeJob(checkOrderStatusJobKey);
                 }
-                
 
-                            // A failure to open the browser is ignored, because the dialog below
-                            // shows the same address.
-                            try
+                // A failure to open the browser is ignored, because the dialog below
+                // shows the same address.
+                try
                 {
                     Process.Start(new ProcessStartInfo
                     {
@@ -130,7 +128,7 @@ namespace SwarmS3MAUI.ViewModels
                         UseShellExecute = true
                     });
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
                 await DialogService.ConfirmAsync("Order", "Please visit https://billing-portal.example to make payment.", "OK", string.Empty);

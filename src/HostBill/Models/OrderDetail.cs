@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls;
 using SwarmS3MAUI.Common.Services;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;

@@ -14,7 +14,7 @@ namespace SwarmS3MAUI.Swarm.Handlers;
 /// Keeps per-bucket mount, watcher and sync state. The sync state is in concurrent dictionaries,
 /// because watcher callbacks and sync threads touch it from other threads.
 /// </summary>
-public class BucketHandler(SwarmS3MAUI.ViewModels.SyncStatusViewModel syncStatusViewModel) {
+public class BucketHandler(SyncStatusViewModel syncStatusViewModel) {
     private readonly ConcurrentDictionary<string, BucketStatus> _bucketStatuses = new ConcurrentDictionary<string, BucketStatus>();
     private readonly ConcurrentDictionary<string, bool> _isSyncing = new ConcurrentDictionary<string, bool>();
 

@@ -19,7 +19,7 @@ public static class SwarmHandler {
         using var httpClient = new HttpClient();
         var path = $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}";
         var request = new HttpRequestMessage(HttpMethod.Put, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
         try {
@@ -40,7 +40,7 @@ public static class SwarmHandler {
         using var httpClient = new HttpClient();
         var path = $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/{domains}/{Uri.EscapeDataString(domainName)}";
         var request = new HttpRequestMessage(HttpMethod.Put, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
         try {
@@ -59,7 +59,7 @@ public static class SwarmHandler {
         var path =
             $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/{domains}/{Uri.EscapeDataString(domainName)}/{buckets}/{Uri.EscapeDataString(bucketName)}";
         var request = new HttpRequestMessage(HttpMethod.Put, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
         try {
@@ -77,13 +77,13 @@ public static class SwarmHandler {
         CancellationToken cancellationToken = default) {
         // An empty or whitespace tag falls back to a 10240MB limit. The limit is URL-escaped and
         // sent with state=notify.
-        if (string.IsNullOrEmpty(tag) || string.IsNullOrWhiteSpace(tag)) tag = "10240MB";
+        if (string.IsNullOrWhiteSpace(tag)) tag = "10240MB";
         using var httpClient = new HttpClient();
         var path =
             $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/{domains}/{Uri.EscapeDataString(domainName)}/{buckets}/{Uri.EscapeDataString(bucketName)}/" +
             $"quota/storage/limit?limit={Uri.EscapeDataString(tag)}&state=notify";
         var request = new HttpRequestMessage(HttpMethod.Put, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
         try {
@@ -103,7 +103,7 @@ public static class SwarmHandler {
         var path =
             $"{adminUrl}/{tenants}/{Uri.EscapeDataString(tenantName)}/{domains}/{Uri.EscapeDataString(domainName)}/{buckets}/{Uri.EscapeDataString(bucketName)}";
         var request = new HttpRequestMessage(HttpMethod.Get, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
         try {
@@ -123,7 +123,7 @@ public static class SwarmHandler {
         using var httpClient = new HttpClient();
         var path = $"{SwarmData.DomainUrl}/.TOKEN/";
         var request = new HttpRequestMessage(HttpMethod.Post, path);
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes($"{auth}");
+        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(auth);
         request.Headers.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(plainTextBytes));
 

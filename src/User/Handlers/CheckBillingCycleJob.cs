@@ -1,6 +1,5 @@
 using Quartz;
 using SwarmS3MAUI.HostBill.Handlers;
-using SwarmS3MAUI.User.Models;
 
 namespace SwarmS3MAUI.User.Handlers
 {

@@ -144,7 +144,7 @@ public static class MountHandler
                 }
             }
 
-            if (currentSettings.Count() != 6) continue;
+            if (currentSettings.Count != 6) continue;
 
             instances.Add((currentInstance, currentSettings));
             currentSettings = new Dictionary<string, string>();
