@@ -1,4 +1,3 @@
-using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
 
 namespace SwarmS3MAUI.ViewModels

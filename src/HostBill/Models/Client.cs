@@ -1,5 +1,4 @@
 using SwarmS3MAUI.Common.Services;
-using SwarmS3MAUI.User.Models;
 using System.Text.Json.Serialization;
 
 namespace SwarmS3MAUI.HostBill.Models;

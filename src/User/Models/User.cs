@@ -1,6 +1,5 @@
 using SwarmS3MAUI.Common.Services;
 using SwarmS3MAUI.Swarm.Models;
-using System.Net.Mail;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 
